@@ -28,7 +28,7 @@ public class BinderTests
         GC.KeepAlive(callback);
         Assert.Equal("native", receivedText);
         Assert.Equal(0x1_0000_0007UL, receivedNumber);
-        Assert.Equal((IntPtr)(6000 + 0x1_0000_0007L), result);
+        Assert.Equal(new IntPtr(6000 + 0x1_0000_0007L), result);
     }
 
     [Fact]
